@@ -774,31 +774,31 @@ namespace RESETSeasonalCalculator
           {
             gamma[i] = pmo.Plus(gamma[i] as IGeoDataset, pResRaster as IGeoDataset) as IRaster;
           }
-          System.Runtime.InteropServices.Marshal.FinalReleaseComObject(ETi);
+          ArcGIS_utils.FinalReleaseComObject(ETi);
           ETi = null;
-          System.Runtime.InteropServices.Marshal.FinalReleaseComObject(pMapAlgebra2);
+          ArcGIS_utils.FinalReleaseComObject(pMapAlgebra2);
           pMapAlgebra2 = null;
           GC.Collect();
           GC.WaitForPendingFinalizers();
         }
 
-        System.Runtime.InteropServices.Marshal.FinalReleaseComObject(lambda);
+        ArcGIS_utils.FinalReleaseComObject(lambda);
         lambda = null;
-        System.Runtime.InteropServices.Marshal.FinalReleaseComObject(pS0Layer);
+        ArcGIS_utils.FinalReleaseComObject(pS0Layer);
         pS0Layer = null;
-        System.Runtime.InteropServices.Marshal.FinalReleaseComObject(S0);
+        ArcGIS_utils.FinalReleaseComObject(S0);
         S0 = null;
-        System.Runtime.InteropServices.Marshal.FinalReleaseComObject(S1);
+        ArcGIS_utils.FinalReleaseComObject(S1);
         S1 = null;
-        System.Runtime.InteropServices.Marshal.FinalReleaseComObject(R_0);
+        ArcGIS_utils.FinalReleaseComObject(R_0);
         R_0 = null;
-        System.Runtime.InteropServices.Marshal.FinalReleaseComObject(R_1);
+        ArcGIS_utils.FinalReleaseComObject(R_1);
         R_1 = null;
         if (pMapAlgebra != null)
-          System.Runtime.InteropServices.Marshal.FinalReleaseComObject(pMapAlgebra);
+          ArcGIS_utils.FinalReleaseComObject(pMapAlgebra);
         pMapAlgebra = null;
-        System.Runtime.InteropServices.Marshal.FinalReleaseComObject(ET0[0]);
-        System.Runtime.InteropServices.Marshal.FinalReleaseComObject(ET0[1]);
+        ArcGIS_utils.FinalReleaseComObject(ET0[0]);
+        ArcGIS_utils.FinalReleaseComObject(ET0[1]);
         ET0[0] = null;
         ET0[1] = null;
         GC.Collect();
@@ -1054,10 +1054,10 @@ string x=txtSingleDate.Text;
         pShift.Shift(dPoint.X,dPoint.Y,pTRaster);
 
         string fullPathName = pTRasterLayer.FilePath;
-        int slashInd=fullPathName.LastIndexOf("\\");
+        int slashInd=fullPathName.LastIndexOf(Path.DirectorySeparatorChar);
         fullPathName=fullPathName.Substring(slashInd+1,fullPathName.Length-slashInd-1);
 
-        string outName=this.txtOutdir.Text+"\\"+fullPathName+"_S";
+        string outName=this.txtOutdir.Text+Path.DirectorySeparatorChar+fullPathName+"_S";
 
         pShift.Rectify( outName, "GRID",pTRaster);
         IRasterLayer pOutRL=new RasterLayer();
@@ -1075,9 +1075,9 @@ string x=txtSingleDate.Text;
       get
       {          
           string s=System.Reflection.Assembly.GetExecutingAssembly().Location ;
-          int ind=s.LastIndexOf("\\");
+          int ind=s.LastIndexOf(Path.DirectorySeparatorChar);
           s=s.Substring(0,ind);
-          return "file://" + s + "\\reset_seasonal.chm";
+          return "file://" + s + Path.DirectorySeparatorChar + "reset_seasonal.chm";
       }
     }
 
