@@ -124,7 +124,7 @@ namespace SourceGrid
           Rectangle b = CellBounds(new Position(r, c));
           e.Graphics.FillRectangle(cell.Select ? SystemBrushes.Highlight : cell is Header ? SystemBrushes.Control : SystemBrushes.Window, b);
           e.Graphics.DrawRectangle(SystemPens.ControlDark, b);
-          TextRenderer.DrawText(e.Graphics, cell.DisplayText, Font, b, cell.Select ? SystemColors.HighlightText : ForeColor, TextFormatFlags.VerticalCenter);
+          TextRenderer.DrawText(e.Graphics, cell.DisplayText, Font, b, cell.Select ? SystemColors.HighlightText : ForeColor, TextFormatFlags.VerticalCenter | TextFormatFlags.SingleLine);
         }
       base.OnPaint(e);
     }
