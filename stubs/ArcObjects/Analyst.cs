@@ -207,28 +207,21 @@ namespace ESRI.ArcGIS.SpatialAnalyst
       return at < text.Length ? text[at] : '\0';
     }
 
-    Func<double, double, double> Sum()
-    {
-      var l = Product();
-      for (char op = Peek(); op == '+' || op == '-'; op = Peek())
-      {
-        at++;
-        var a = l;
-        var b = Product();
-        l = op == '+' ? (Func<double, double, double>)((x, y) => a(x, y) + b(x, y)) : (x, y) => a(x, y) - b(x, y);
-      }
-      return l;
-    }
+    Func<double, double, double> Sum() => Operations(Product, "+-");
 
-    Func<double, double, double> Product()
+    Func<double, double, double> Product() => Operations(Term, "*/");
+
+    /// <summary>Operands joined left to right by the operators given.</summary>
+    Func<double, double, double> Operations(Func<Func<double, double, double>> operand, string operators)
     {
-      var l = Term();
-      for (char op = Peek(); op == '*' || op == '/'; op = Peek())
+      var l = operand();
+      for (char op = Peek(); operators.IndexOf(op) >= 0; op = Peek())
       {
         at++;
+        char o = op;
         var a = l;
-        var b = Term();
-        l = op == '*' ? (Func<double, double, double>)((x, y) => a(x, y) * b(x, y)) : (x, y) => a(x, y) / b(x, y);
+        var b = operand();
+        l = (x, y) => o == '+' ? a(x, y) + b(x, y) : o == '-' ? a(x, y) - b(x, y) : o == '*' ? a(x, y) * b(x, y) : a(x, y) / b(x, y);
       }
       return l;
     }

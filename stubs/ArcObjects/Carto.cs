@@ -138,7 +138,7 @@ namespace ESRI.ArcGIS.Carto
   public class Map : IMap, IActiveView, IGraphicsContainer
   {
     readonly List<ILayer> layers = new List<ILayer>();
-    public readonly List<IElement> Elements = new List<IElement>();
+    readonly List<IElement> elements = new List<IElement>();
 
     public int LayerCount => layers.Count;
     public ILayer get_Layer(int index) => layers[index];
@@ -163,7 +163,7 @@ namespace ESRI.ArcGIS.Carto
 
     public void AddElement(IElement element, int zorder)
     {
-      Elements.Add(element);
+      elements.Add(element);
       var p = (IPoint)element.Geometry;
       IRgbColor c = ((IMarkerElement)element).Symbol.Color;
       Console.WriteLine("graphic point at {0} {1}, colour {2} {3} {4}", p.X, p.Y, c.Red, c.Green, c.Blue);

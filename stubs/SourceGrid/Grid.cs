@@ -22,7 +22,6 @@ namespace SourceGrid
     public CellContext(Grid grid, Position position) { Grid = grid; Position = position; }
     public Grid Grid { get; }
     public Position Position { get; }
-    public Cell Cell => Grid[Position.Row, Position.Column];
   }
 
   public class RowInfoCollection
