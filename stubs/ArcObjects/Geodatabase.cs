@@ -12,11 +12,7 @@ namespace ESRI.ArcGIS.Geodatabase
 {
   public enum esriFieldType { esriFieldTypeDouble = 3 }
 
-  public interface IField
-  {
-    string Name { get; }
-    esriFieldType Type { get; }
-  }
+  public interface IField { string Name { get; } }
 
   public interface IFieldEdit : IField
   {
@@ -66,10 +62,9 @@ namespace ESRI.ArcGIS.Geodatabase
   public class FieldClass : IFieldEdit
   {
     public string Name { get; private set; }
-    public esriFieldType Type { get; private set; }
     public string Name_2 { set { Name = value; } }
-    public esriFieldType Type_2 { set { Type = value; } }
-    // A DataTable column has neither a length nor a required flag.
+    // Every field added is a double column here, and a DataTable column has neither a length nor a required flag.
+    public esriFieldType Type_2 { set { } }
     public int Length_2 { set { } }
     public bool Required_2 { set { } }
   }
@@ -117,8 +112,8 @@ namespace ESRI.ArcGIS.Geodatabase
   /// <summary>The selected features; nothing selects them here, so the set stays empty.</summary>
   public class SelectionSet : ISelectionSet
   {
-    public readonly List<DataRow> Rows = new List<DataRow>();
-    public void Search(IQueryFilter queryFilter, bool recycling, out ICursor cursor) { cursor = new FeatureCursor(Rows); }
+    readonly List<DataRow> rows = new List<DataRow>();
+    public void Search(IQueryFilter queryFilter, bool recycling, out ICursor cursor) { cursor = new FeatureCursor(rows); }
   }
 
   public class FeatureCursor : ICursor, IFeatureCursor
