@@ -676,6 +676,11 @@ namespace RESETSeasonalCalculator
         MessageBox.Show(txtOutdir.Text + " does not exist.");
         return;
       }
+      if (this.resetList.Count < 2)
+      {
+        MessageBox.Show("At least two rasters are needed in the list.");
+        return;
+      }
       IMap pMap = (m_app.Document as IMxDocument).ActiveView as IMap;
       IFeatureLayer pPtLayer = ArcGIS_utils.GetLayer(pMap, cmbPtTheme.Text) as IFeatureLayer;
       IDataset pDS = pPtLayer as IDataset;
@@ -947,6 +952,7 @@ namespace RESETSeasonalCalculator
         fEdit.Required_2 = true;
         pFC.AddField(fEdit);
       }
+      pWE.StopEditing(true);
 
 
 

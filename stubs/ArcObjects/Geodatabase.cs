@@ -74,7 +74,7 @@ namespace ESRI.ArcGIS.Geodatabase
     public string WhereClause { get; set; }
   }
 
-  /// <summary>A point feature class; it is its own workspace, and edit sessions accept or reject its table's changes.</summary>
+  /// <summary>A point feature class; it is its own workspace, and edit sessions (one at a time) accept or reject its table's changes.</summary>
   public class FeatureClass : IFeatureClass, IFields, IGeoDataset, IWorkspace, IWorkspaceEdit
   {
     public readonly DataTable Table = new DataTable { Locale = CultureInfo.InvariantCulture };
@@ -99,10 +99,18 @@ namespace ESRI.ArcGIS.Geodatabase
     public void AddField(IField field) => Table.Columns.Add(field.Name, typeof(double));
     public IFeatureCursor Search(IQueryFilter filter, bool recycling) => new FeatureCursor(Select(filter));
     public IEnvelope Extent => Envelope.Of(Select(null).Select(r => (IPoint)r["Shape"]));
-    public void StartEditing(bool withUndoRedo) => Table.AcceptChanges();
+    bool editing;
+
+    public void StartEditing(bool withUndoRedo)
+    {
+      if (editing) throw new InvalidOperationException("The workspace is already being edited.");
+      editing = true;
+      Table.AcceptChanges();
+    }
 
     public void StopEditing(bool saveEdits)
     {
+      editing = false;
       if (saveEdits) Table.AcceptChanges(); else Table.RejectChanges();
     }
 

@@ -190,11 +190,8 @@ public class PanelTests : IDisposable
   }
 
   // The message box is closed by a timer of the test; Mono's box keeps its text in msgbox_text.
-  [Fact]
-  public void AnOutputDirThatDoesNotExistStopsInterpolate()
+  string Interpolate()
   {
-    string missing = Path.Combine(dir, "missing");
-    Field<TextBox>("txtOutdir").Text = missing;
     string shown = null;
     var timer = new Timer { Interval = 100 };
     timer.Tick += (s, e) =>
@@ -205,11 +202,20 @@ public class PanelTests : IDisposable
       box.Close();
     };
     timer.Start();
-    AddRow("s1", new DateTime(2004, 6, 1));
-    AddRow("s2", new DateTime(2004, 6, 5));
     Call("bInterpolate_Click", null, EventArgs.Empty);
     timer.Stop();
-    Assert.Equal(missing + " does not exist.", shown);
+    return shown;
+  }
+
+  [Fact]
+  public void InterpolateStopsWithoutTwoRastersOrTheOutputDir()
+  {
+    AddRow("s1", new DateTime(2004, 6, 1));
+    Assert.Equal("At least two rasters are needed in the list.", Interpolate());
+    AddRow("s2", new DateTime(2004, 6, 5));
+    string missing = Path.Combine(dir, "missing");
+    Field<TextBox>("txtOutdir").Text = missing;
+    Assert.Equal(missing + " does not exist.", Interpolate());
     Assert.Equal(3, map.LayerCount);
   }
 }
