@@ -761,13 +761,13 @@ namespace RESETSeasonalCalculator
         for (int j = jday1; j <= jday2; j++)
         {
           int jday = j - jday1;
-          IRaster ETi = BuildRaster(pPtLayer, j, dt2.Year, cellSize, pEnv, "ET", "refET") as IRaster;
+          IGeoDataset ETi = BuildRaster(pPtLayer, j, dt2.Year, cellSize, pEnv, "ET", "refET");
           IMapAlgebraOp pMapAlgebra2 =
                                     new RasterMapAlgebraOp() as IMapAlgebraOp;
 
           pMapAlgebra2.BindRaster(R_0 as IGeoDataset, "R_0");
           pMapAlgebra2.BindRaster(lambda as IGeoDataset, "lambda");
-          pMapAlgebra2.BindRaster(ETi as IGeoDataset, "ET_i");
+          pMapAlgebra2.BindRaster(ETi, "ET_i");
           pResRaster = pMapAlgebra2.Execute("([R_0] + ([lambda] * " + jday.ToString() + ")) * [ET_i]") as IRaster;
 
           ArcGIS_utils.MakeRasterPermanent(pResRaster, this.txtOutdir.Text, "S_" + j.ToString());      
@@ -882,7 +882,7 @@ namespace RESETSeasonalCalculator
       IRasterAnalysisEnvironment pRasterEnv =
           new RasterSettings() as IRasterAnalysisEnvironment;
 
-      object cs = (object)cellSize;
+      object cs = cellSize;
       pEnv.SetCellSize(ESRI.ArcGIS.GeoAnalyst.esriRasterEnvSettingEnum.esriRasterEnvValue, ref cs);
 
       ESRI.ArcGIS.GeoAnalyst.esriRasterEnvSettingEnum env;
@@ -891,7 +891,7 @@ namespace RESETSeasonalCalculator
         
       if (pEnvelope != null)
       {
-        object ext = (object)pEnvelope;
+        object ext = pEnvelope;
         pEnv.SetExtent(env, ref ext, ref missing);
       }
       
@@ -1020,7 +1020,7 @@ string x=txtSingleDate.Text;
         IRasterProps pRasterProps = pRasterLayer.Raster as IRasterProps;
         pEnv = pRasterProps.Extent;
       }
-      object ext = (object)pEnv;
+      object ext = pEnv;
       object missing = System.Type.Missing;
       pRasterEnv.SetExtent(ESRI.ArcGIS.GeoAnalyst.esriRasterEnvSettingEnum.esriRasterEnvValue, ref ext, ref missing);
 
