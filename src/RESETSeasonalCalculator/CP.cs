@@ -148,7 +148,6 @@ namespace RESETSeasonalCalculator
     {
       SourceGrid.CellContext sender2 = (SourceGrid.CellContext)sender;
       int row=sender2.Position.Row;
-      int col=sender2.Position.Column;
       int j=row-1;
 
       if (Convert.ToString(grdGroupRast[row,0].Value)=="new")
@@ -688,7 +687,6 @@ namespace RESETSeasonalCalculator
       pWE.StartEditing(false);
       IFeatureClass pFC = pPtLayer.FeatureClass;
       string sName = "InterpVal";
-      IFields pFields = pFC.Fields;
       int ind = pFC.FindField(sName);
       if (ind == -1)
       {
@@ -828,8 +826,6 @@ namespace RESETSeasonalCalculator
       IWorkspaceEdit pWE = pDS.Workspace as IWorkspaceEdit;
       pWE.StartEditing(false);
 
-      weatherDB wDB = new RESETSeasonalCalculator.weatherDB();
-
       IFeatureClass pFC = pPtLayer.FeatureClass;
       int nameInd = pFC.FindField("NAME");        
       int valInd = pFC.FindField("InterpVal");        
@@ -941,7 +937,6 @@ namespace RESETSeasonalCalculator
       pWE.StartEditing(false);
       IFeatureClass pFC = pPtLayer.FeatureClass;
       string sName = "InterpVal";
-      IFields pFields = pFC.Fields;
       int ind = pFC.FindField(sName);
       if (ind == -1)
       {
@@ -956,8 +951,7 @@ namespace RESETSeasonalCalculator
 
 
 
-string x=txtSingleDate.Text;
-        string[] s=x.Split('/');
+        string[] s=txtSingleDate.Text.Split('/');
       DateTime dt=new DateTime(Convert.ToInt32(s[2]),
                                 Convert.ToInt32(s[0]), Convert.ToInt32(s[1]));
         string sLayer = "S_" + dt.DayOfYear + "_" + dt.Year;

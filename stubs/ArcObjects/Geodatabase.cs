@@ -22,8 +22,6 @@ namespace ESRI.ArcGIS.Geodatabase
     bool Required_2 { set; }
   }
 
-  public interface IFields { }
-
   public interface IQueryFilter { string WhereClause { get; set; } }
 
   public interface IFeature
@@ -52,7 +50,6 @@ namespace ESRI.ArcGIS.Geodatabase
 
   public interface IFeatureClass
   {
-    IFields Fields { get; }
     int FindField(string name);
     void AddField(IField field);
     esriGeometryType ShapeType { get; }
@@ -75,7 +72,7 @@ namespace ESRI.ArcGIS.Geodatabase
   }
 
   /// <summary>A point feature class; it is its own workspace, and edit sessions (one at a time) accept or reject its table's changes.</summary>
-  public class FeatureClass : IFeatureClass, IFields, IGeoDataset, IWorkspace, IWorkspaceEdit
+  public class FeatureClass : IFeatureClass, IGeoDataset, IWorkspace, IWorkspaceEdit
   {
     public readonly DataTable Table = new DataTable { Locale = CultureInfo.InvariantCulture };
 
@@ -93,7 +90,6 @@ namespace ESRI.ArcGIS.Geodatabase
       Table.AcceptChanges();
     }
 
-    public IFields Fields => this;
     public esriGeometryType ShapeType => esriGeometryType.esriGeometryPoint;
     public int FindField(string name) => Table.Columns.IndexOf(name);
     public void AddField(IField field) => Table.Columns.Add(field.Name, typeof(double));
