@@ -24,7 +24,7 @@ namespace RESETSeasonalCalculator
     private System.Windows.Forms.ComboBox cmbPtTheme;
     private System.Windows.Forms.Label label1;
     private System.ComponentModel.Container components = null;
-    private System.Windows.Forms.Button bConnect;
+    private System.Windows.Forms.Button bInterpolate;
     private System.Windows.Forms.Label label2;
     private System.Windows.Forms.Label label7;
     private System.Windows.Forms.Button bBuildSingle;
@@ -37,7 +37,7 @@ namespace RESETSeasonalCalculator
     private System.Windows.Forms.TextBox txtSingleDate;
     private System.Windows.Forms.ComboBox cmbSingleWeatherType;
     private System.Windows.Forms.Label label9;
-    private System.Windows.Forms.TextBox txtSingleCellSize;
+    private System.Windows.Forms.TextBox txtCellSize;
     private System.Windows.Forms.TabControl mainTC;
     private System.Windows.Forms.TabPage tabPage1;
     private System.Windows.Forms.TabPage tabPage2;
@@ -102,14 +102,14 @@ namespace RESETSeasonalCalculator
     }
     public void UpdateGridTable ()
     {
-      SourceGrid.Cells.Editors.ComboBox dateEditor = new SourceGrid.Cells.Editors.ComboBox(typeof(string), rasterList, true);
+      SourceGrid.Cells.Editors.ComboBox rasterEditor = new SourceGrid.Cells.Editors.ComboBox(typeof(string), rasterList, true);
 
       grdGroupRast.RowsCount = resetList.Count + 1 + 1;
       for (int i = 1; i <= resetList.Count; i++)
       {
         grdGroupRast[i, 0] = new SourceGrid.Cells.Header(i.ToString());
         grdGroupRast[i, 1] = new SourceGrid.Cells.Cell(resetList[i - 1].rasterName, typeof(string));
-        grdGroupRast[i, 1].Editor = dateEditor;
+        grdGroupRast[i, 1].Editor = rasterEditor;
         grdGroupRast[i, 2] = new SourceGrid.Cells.Cell(resetList[i - 1].dt, typeof(DateTime));
         grdGroupRast[i, 0].Controller.AddController(new SourceGrid.Cells.Controllers.RowSelector());
 
@@ -128,7 +128,7 @@ namespace RESETSeasonalCalculator
         int j = resetList.Count + 1;
         grdGroupRast[j, 0] = new SourceGrid.Cells.Header("new");
         grdGroupRast[j, 1] = new SourceGrid.Cells.Cell(rasterList[0], typeof(string));
-        grdGroupRast[j, 1].Editor = dateEditor;
+        grdGroupRast[j, 1].Editor = rasterEditor;
 
         grdGroupRast[j, 2] = new SourceGrid.Cells.Cell(new DateTime(), typeof(DateTime));
 
@@ -146,8 +146,8 @@ namespace RESETSeasonalCalculator
     }
     private void grdEditEnded(object sender, EventArgs e)
     {
-      SourceGrid.CellContext sender2 = (SourceGrid.CellContext)sender;
-      int row=sender2.Position.Row;
+      SourceGrid.CellContext context = (SourceGrid.CellContext)sender;
+      int row=context.Position.Row;
       int j=row-1;
 
       if (Convert.ToString(grdGroupRast[row,0].Value)=="new")
@@ -205,8 +205,8 @@ namespace RESETSeasonalCalculator
       this.label1 = new System.Windows.Forms.Label();
       this.label8 = new System.Windows.Forms.Label();
       this.txtOutdir = new System.Windows.Forms.TextBox();
-      this.bConnect = new System.Windows.Forms.Button();
-      this.txtSingleCellSize = new System.Windows.Forms.TextBox();
+      this.bInterpolate = new System.Windows.Forms.Button();
+      this.txtCellSize = new System.Windows.Forms.TextBox();
       this.label9 = new System.Windows.Forms.Label();
       this.bBuildSingle = new System.Windows.Forms.Button();
       this.label7 = new System.Windows.Forms.Label();
@@ -274,23 +274,23 @@ namespace RESETSeasonalCalculator
       this.txtOutdir.TabIndex = 17;
       this.txtOutdir.Text = "c:\\grids";
       // 
-      // bConnect
+      // bInterpolate
       // 
-      this.bConnect.Anchor = ((System.Windows.Forms.AnchorStyles)(System.Windows.Forms.AnchorStyles.Bottom));
-      this.bConnect.Location = new System.Drawing.Point(59, 119);
-      this.bConnect.Name = "bConnect";
-      this.bConnect.Size = new System.Drawing.Size(128, 23);
-      this.bConnect.TabIndex = 16;
-      this.bConnect.Text = "Interpolate Rasters";
-      this.bConnect.Click += new System.EventHandler(this.bInterpolate_Click);
+      this.bInterpolate.Anchor = ((System.Windows.Forms.AnchorStyles)(System.Windows.Forms.AnchorStyles.Bottom));
+      this.bInterpolate.Location = new System.Drawing.Point(59, 119);
+      this.bInterpolate.Name = "bInterpolate";
+      this.bInterpolate.Size = new System.Drawing.Size(128, 23);
+      this.bInterpolate.TabIndex = 16;
+      this.bInterpolate.Text = "Interpolate Rasters";
+      this.bInterpolate.Click += new System.EventHandler(this.bInterpolate_Click);
       // 
-      // txtSingleCellSize
+      // txtCellSize
       // 
-      this.txtSingleCellSize.Location = new System.Drawing.Point(60, 55);
-      this.txtSingleCellSize.Name = "txtSingleCellSize";
-      this.txtSingleCellSize.Size = new System.Drawing.Size(32, 20);
-      this.txtSingleCellSize.TabIndex = 21;
-      this.txtSingleCellSize.Text = "30";
+      this.txtCellSize.Location = new System.Drawing.Point(60, 55);
+      this.txtCellSize.Name = "txtCellSize";
+      this.txtCellSize.Size = new System.Drawing.Size(32, 20);
+      this.txtCellSize.TabIndex = 21;
+      this.txtCellSize.Text = "30";
       // 
       // label9
       // 
@@ -365,7 +365,7 @@ namespace RESETSeasonalCalculator
       this.tabPage3.Controls.Add(this.cmbExtent);
       this.tabPage3.Controls.Add(this.cmbSemiVariogram);
       this.tabPage3.Controls.Add(this.label6);
-      this.tabPage3.Controls.Add(this.txtSingleCellSize);
+      this.tabPage3.Controls.Add(this.txtCellSize);
       this.tabPage3.Controls.Add(this.label5);
       this.tabPage3.Controls.Add(this.label9);
       this.tabPage3.Controls.Add(this.txtRadius);
@@ -467,7 +467,7 @@ namespace RESETSeasonalCalculator
       // tabPage1
       // 
       this.tabPage1.Controls.Add(this.grdGroupRast);
-      this.tabPage1.Controls.Add(this.bConnect);
+      this.tabPage1.Controls.Add(this.bInterpolate);
       this.tabPage1.Location = new System.Drawing.Point(4, 22);
       this.tabPage1.Name = "tabPage1";
       this.tabPage1.Padding = new System.Windows.Forms.Padding(3);
@@ -643,7 +643,7 @@ namespace RESETSeasonalCalculator
         {
           IRasterLayer pRasterLayer = ArcGIS_utils.GetRasterLayerFromTOC(pMap, rasterList[0]);
           IRasterProps pRasterProps = pRasterLayer.Raster as IRasterProps;
-          txtSingleCellSize.Text = pRasterProps.MeanCellSize().X.ToString();
+          txtCellSize.Text = pRasterProps.MeanCellSize().X.ToString();
         }
 
         cmbExtent.Items.Add("Display");
@@ -701,7 +701,7 @@ namespace RESETSeasonalCalculator
 
       IRaster[] gamma = new IRaster[this.resetList.Count - 1];
 
-      double cellSize = Math.Round(Convert.ToDouble(this.txtSingleCellSize.Text), 0);
+      double cellSize = Math.Round(Convert.ToDouble(this.txtCellSize.Text), 0);
 
       IRasterAnalysisEnvironment pRasterEnv =
           new RasterSettings() as IRasterAnalysisEnvironment;
@@ -958,21 +958,21 @@ namespace RESETSeasonalCalculator
 
         IEnvelope pEnvelope = (pMap as IActiveView).Extent;
 
-        double cellSize = Convert.ToDouble(this.txtSingleCellSize.Text);
+        double cellSize = Convert.ToDouble(this.txtCellSize.Text);
 
       string type= cmbSingleWeatherType.Text;
-        string dbCol= "weather";
+        string tableName= "weather";
       if (type=="Wind")
       {
-        dbCol="weather";
+        tableName="weather";
         type = "windRun";
       }else if (type=="Reference ET")
       {
-        dbCol="weather";
+        tableName="weather";
         type = "refET";
       }
         
-        IRaster pRes = BuildRaster(pPtLayer, dt.DayOfYear - 1, dt.Year, cellSize, pEnvelope, dbCol, type) as IRaster;
+        IRaster pRes = BuildRaster(pPtLayer, dt.DayOfYear - 1, dt.Year, cellSize, pEnvelope, tableName, type) as IRaster;
         if (pRes != null)
         {
           ArcGIS_utils.AddRaster(m_app.Document, pRes, sLayer);

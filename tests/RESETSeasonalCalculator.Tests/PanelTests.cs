@@ -97,7 +97,7 @@ public class PanelTests : IDisposable
     Assert.Equal(new object[] { "stations" }, Field<ComboBox>("cmbPtTheme").Items.Cast<object>());
     Assert.Equal(new object[] { "s1", "s2" }, Field<ComboBox>("cmbAlignTarget").Items.Cast<object>());
     Assert.Equal(new object[] { "Display", "s1", "s2" }, Field<ComboBox>("cmbExtent").Items.Cast<object>());
-    Assert.Equal("10", Field<TextBox>("txtSingleCellSize").Text);
+    Assert.Equal("10", Field<TextBox>("txtCellSize").Text);
     Assert.Equal("new", Field<SourceGrid.Grid>("grdGroupRast")[1, 0].Value);
   }
 
